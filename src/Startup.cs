@@ -84,7 +84,7 @@ namespace SBChromeStart
                     Console.WriteLine("Registering this host:");
                     Console.WriteLine("[{0}]", REGISTRY_KEY);
                     Console.WriteLine(@"@=""{0}""", manifestFile.Replace(@"\", @"\\"));
-                    Registry.SetValue(REGISTRY_KEY, null, manifestFile);
+                    Registry.SetValue(REGISTRY_KEY, "", manifestFile);
                     Console.WriteLine("Host registered successfully");
                     Console.WriteLine();
                 }
