@@ -10,7 +10,7 @@ using SBChromeStart;
 
 namespace SBChromeStart
 {
-   public class Startup
+    public class Startup
     {
         const string DISPATCH_APP_ID = "YOUR_CHROME_EXTENSION_ID";
         const string INSTALL_APP_ID = "com.lormenix.sbchromestart";
