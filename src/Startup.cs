@@ -5,8 +5,6 @@ using Chrome4Net.NativeMessaging;
 using Newtonsoft.Json.Linq;
 using Microsoft.Win32;
 using System.Reflection;
-using Chrome4Net;
-using SBChromeStart;
 
 namespace SBChromeStart
 {
