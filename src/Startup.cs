@@ -27,8 +27,8 @@ namespace SBChromeStart
                 try
                 {
                     var port = new Port();
-                    string url = port.Read();
-                    var jsonRequest = JObject.Parse(url);
+                    string message = port.Read();
+                    var jsonRequest = JObject.Parse(message);
                     var source = jsonRequest["source"];
                     var sourceURL = new Uri(source.ToString());
                     var currentURL = jsonRequest["url"];
