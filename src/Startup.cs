@@ -32,10 +32,10 @@ namespace SBChromeStart
                     var source = jsonRequest["source"];
                     var sourceURL = new Uri(source.ToString());
                     var currentURL = jsonRequest["url"];
-                    var currentuRI = new Uri(currentURL.ToString());
+                    var currentURI = new Uri(currentURL.ToString());
                    
 
-                    Launcher.Launch(new string[] { currentuRI.AbsoluteUri });
+                    Launcher.Launch(new string[] { currentURI.AbsoluteUri });
                 }
                 catch (Exception ex)
                 {
