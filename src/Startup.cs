@@ -29,10 +29,8 @@ namespace SBChromeStart
                     var port = new Port();
                     string message = port.Read();
                     var jsonRequest = JObject.Parse(message);
-                    var source = jsonRequest["source"];
-                    var sourceURL = new Uri(source.ToString());
-                    var currentURL = jsonRequest["url"];
-                    var currentURI = new Uri(currentURL.ToString());
+                    var sourceURL = new Uri(jsonRequest["source"].ToString());
+                    var currentURI = new Uri(jsonRequest["url"].ToString());
                    
 
                     Launcher.Launch(new string[] { currentURI.AbsoluteUri });
